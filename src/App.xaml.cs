@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace CATOLauncher {
+    public class App : Application {
+        
+    }
+}
