@@ -1,7 +1,7 @@
 using System.Windows;
 
 namespace CATOLauncher {
-    public class App : Application {
+    public partial class App : Application {
         
     }
 }

@@ -1,12 +1,12 @@
 #pragma warning disable 1591
 
-namespace CA_TO_Launcher {
+namespace CATOLauncher {
     
     
     /// <summary>
     /// App
     /// </summary>
-    public class App : System.Windows.Application {
+    public partial class App : System.Windows.Application {
         
         /// <summary>
         /// InitializeComponent
@@ -29,7 +29,7 @@ namespace CA_TO_Launcher {
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
         public static void Main() {
-            CA_TO_Launcher.App app = new CA_TO_Launcher.App();
+            CATOLauncher.App app = new CATOLauncher.App();
             app.InitializeComponent();
             app.Run();
         }
