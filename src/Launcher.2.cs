@@ -38,7 +38,11 @@ namespace CA_TO_Launcher
         public static void updateGame(string link)
         {
             Form.deleteFile("cato.zip");
-            Directory.Delete("cato/bin", true);
+            // bin is already gone when an update is started again after a failed download
+            if (Directory.Exists("cato/bin"))
+            {
+                Directory.Delete("cato/bin", true);
+            }
             startDownload(link);
         }
 
@@ -70,9 +74,20 @@ namespace CA_TO_Launcher
             Form.ProgressBar.Value = e.ProgressPercentage;
         }
 
-        // starts extracting the content
+        // starts extracting the content, or resets if the download failed or was cancelled
         private static void Wc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled)
+            {
+                Form.ProgressBar.Visibility = Visibility.Hidden;
+                Form.ProgressInfo.Visibility = Visibility.Hidden;
+                Form.DataInfo.Visibility = Visibility.Hidden;
+                resetDownloadInfo();
+                Form.installing = false;
+                Form.updating = false;
+                return;
+            }
+
             Console.WriteLine("Heruntergeladen!");
             unzipFile();
         }
@@ -133,6 +148,13 @@ namespace CA_TO_Launcher
             Form.ProgressInfo.Visibility = Visibility.Hidden;
             Form.DataInfo.Visibility = Visibility.Hidden;
             resetDownloadInfo();
+
+            // download failed or cancelled: do not run the installer, so it can be started again
+            if (e.Error != null || e.Cancelled)
+            {
+                Form.installing = false;
+                return;
+            }
 
             Process myProcess = new Process();
             myProcess.StartInfo.FileName = "RTP_Standard.exe";

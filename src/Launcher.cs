@@ -36,7 +36,10 @@ namespace CATOLauncher {
 
         public static void updateGame(string link) {
             MainWindow.deleteFile("cato.zip");
-            Directory.Delete("cato/bin", true);
+            //bin is already gone when an update is started again after a failed download
+            if(Directory.Exists("cato/bin")) {
+                Directory.Delete("cato/bin", true);
+            }
             startDownload(link);
         }
 
@@ -61,6 +64,16 @@ namespace CATOLauncher {
         }
 
         private static void wc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e) {
+            //If the download failed or was cancelled, nothing is extracted and it can be started again
+            if(e.Error != null || e.Cancelled) {
+                Form.ProgressBar.Visibility = Visibility.Hidden;
+                Form.ProgressInfo.Visibility = Visibility.Hidden;
+                Form.DataInfo.Visibility = Visibility.Hidden;
+                resetDownloadInfo();
+                Form.installing = false;
+                Form.updating = false;
+                return;
+            }
             Console.WriteLine("Heruntergeladen!");
             unzipFile();
         }
@@ -112,6 +125,11 @@ namespace CATOLauncher {
             Form.ProgressInfo.Visibility = Visibility.Hidden;
             Form.DataInfo.Visibility = Visibility.Hidden;
             resetDownloadInfo();
+            //If the download failed or was cancelled, the installer is not run and it can be started again
+            if(e.Error != null || e.Cancelled) {
+                Form.installing = false;
+                return;
+            }
             Process process = new Process();
             process.StartInfo.FileName = @"RTP_Standard.exe";
             process.Start();

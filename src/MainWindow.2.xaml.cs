@@ -58,54 +58,63 @@ namespace CA_TO_Launcher
 
             if (online)
             {
-                // check for new versions and set up download links
-                WebClient client = new WebClient();
-                newestVersion = client.DownloadString("https://raw.githubusercontent.com/BeldeRia/catoupdates/master/version.txt");
-                Console.WriteLine("Newest Version = " + newestVersion);
-
-                newestLauncherVersion = client.DownloadString("https://raw.githubusercontent.com/BeldeRia/catoupdates/master/launcher_version.txt");
-                Console.WriteLine("Newest Launcher Version = " + newestLauncherVersion);
-
-                if (!launcherVersion.Equals(newestLauncherVersion))
+                try
                 {
-                    launcherURL = client.DownloadString("https://raw.githubusercontent.com/BeldeRia/catoupdates/master/launcher_url.txt");
-                    Console.WriteLine("Launcher URL = " + launcherURL);
-                    NewLauncher.Visibility = Visibility.Visible;
-                }
+                    // check for new versions and set up download links
+                    WebClient client = new WebClient();
+                    newestVersion = client.DownloadString("https://raw.githubusercontent.com/BeldeRia/catoupdates/master/version.txt");
+                    Console.WriteLine("Newest Version = " + newestVersion);
 
-                // check if game is installed and up to date
-                installed = Directory.Exists("cato");
+                    newestLauncherVersion = client.DownloadString("https://raw.githubusercontent.com/BeldeRia/catoupdates/master/launcher_version.txt");
+                    Console.WriteLine("Newest Launcher Version = " + newestLauncherVersion);
 
-                if (!installed) {
-                    downloadURL = client.DownloadString("https://raw.githubusercontent.com/BeldeRia/catoupdates/master/version_url.txt");
-                    Console.WriteLine("Download URL = " + downloadURL);
-                    PlayButtonText.Content = "Installieren";
-                    VersionLabel.Content = "";
-                    NewestVersionLabel.Content = newestVersion;
-                }
-                else
-                {
-                    string ini_file = Environment.CurrentDirectory + "\\cato\\bin\\Version Control.ini";
-                    if (File.Exists(ini_file))
+                    if (!launcherVersion.Equals(newestLauncherVersion))
                     {
-                        setInstalledVersion();
-                        if (!installedVersion.Equals(newestVersion))
-                        {
-                            updateURL = client.DownloadString("https://raw.githubusercontent.com/BeldeRia/catoupdates/master/update_url.txt");
-                            Console.WriteLine("Update URL = " + updateURL);
+                        launcherURL = client.DownloadString("https://raw.githubusercontent.com/BeldeRia/catoupdates/master/launcher_url.txt");
+                        Console.WriteLine("Launcher URL = " + launcherURL);
+                        NewLauncher.Visibility = Visibility.Visible;
+                    }
 
-                            PlayButtonText.Content = "Aktualisieren";
-                            NewestVersionLabel.Content = newestVersion;
-                        }
-                        else
+                    // check if game is installed and up to date
+                    installed = Directory.Exists("cato");
+
+                    if (!installed) {
+                        downloadURL = client.DownloadString("https://raw.githubusercontent.com/BeldeRia/catoupdates/master/version_url.txt");
+                        Console.WriteLine("Download URL = " + downloadURL);
+                        PlayButtonText.Content = "Installieren";
+                        VersionLabel.Content = "";
+                        NewestVersionLabel.Content = newestVersion;
+                    }
+                    else
+                    {
+                        string ini_file = Environment.CurrentDirectory + "\\cato\\bin\\Version Control.ini";
+                        if (File.Exists(ini_file))
                         {
-                            updated = true;
-                            setRtpInstalled();
+                            setInstalledVersion();
+                            if (!installedVersion.Equals(newestVersion))
+                            {
+                                updateURL = client.DownloadString("https://raw.githubusercontent.com/BeldeRia/catoupdates/master/update_url.txt");
+                                Console.WriteLine("Update URL = " + updateURL);
+
+                                PlayButtonText.Content = "Aktualisieren";
+                                NewestVersionLabel.Content = newestVersion;
+                            }
+                            else
+                            {
+                                updated = true;
+                                setRtpInstalled();
+                            }
                         }
                     }
                 }
+                catch (WebException)
+                {
+                    // update server unreachable: go on as offline
+                    online = false;
+                }
             }
-            else
+
+            if (!online)
             {
                 // clean lines etc...
                 Browser.Source = null;

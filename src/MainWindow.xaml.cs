@@ -63,47 +63,53 @@ namespace CATOLauncher {
             online = CheckForInternetConnection();
             //When you are online
             if(online) {
-                //Load Browser Website
-                Browser.Source = new Uri(new WebClient().DownloadString(webbrowserSourceURL));
+                try {
+                    //Load Browser Website
+                    Browser.Source = new Uri(new WebClient().DownloadString(webbrowserSourceURL));
 
-                //Check for Newest Version (of the game)
-                newestVersion = new WebClient().DownloadString(newestGameVersionURL);
-                Console.WriteLine("Newest Version = " + newestVersion);
+                    //Check for Newest Version (of the game)
+                    newestVersion = new WebClient().DownloadString(newestGameVersionURL);
+                    Console.WriteLine("Newest Version = " + newestVersion);
 
-                //Check for new Launcher Version
-                newestLauncherVersion = new WebClient().DownloadString(newestLauncherVersionURL);
-                Console.WriteLine("Newest Launcher Version = " + newestLauncherVersion);
-                //Check if current launcher version is the newest
-                if (!launcherVersion.Equals(newestLauncherVersion)) {
-                    //Load Newest Version
-                    launcherURL = new WebClient().DownloadString(downloadLauncherURL);
-                    Console.WriteLine("Launcher URL = " + launcherURL);
-                    //Make Warning Visible
-                    NewLauncher.Visibility = Visibility.Visible;
-                }
-
-                installed = Directory.Exists("cato");
-                if(!installed) {
-                    downloadURL = new WebClient().DownloadString(installGameVersionURL);
-                    Console.WriteLine("Download URL = " + downloadURL);
-                    PlayButtonText.Content = "Installieren";
-                    VersionLabel.Content = "";
-                    NewestVersionLabel.Content = newestVersion;
-                } else if (File.Exists(@"cato\bin\Version Control.ini")) {
-                    setInstalledVersion();
-
-                    if(!installedVersion.Equals(newestVersion)) {
-                        //Set new URLs
-                        updateURL = new WebClient().DownloadString(updateGameVersionURL);
-                        Console.WriteLine("Update URL = " + updateURL);
-                        PlayButtonText.Content = "Aktualisieren";
-                        NewestVersionLabel.Content = newestVersion;
-                    } else {
-                        updated = true;
-                        this.setRtpInstalled();
+                    //Check for new Launcher Version
+                    newestLauncherVersion = new WebClient().DownloadString(newestLauncherVersionURL);
+                    Console.WriteLine("Newest Launcher Version = " + newestLauncherVersion);
+                    //Check if current launcher version is the newest
+                    if (!launcherVersion.Equals(newestLauncherVersion)) {
+                        //Load Newest Version
+                        launcherURL = new WebClient().DownloadString(downloadLauncherURL);
+                        Console.WriteLine("Launcher URL = " + launcherURL);
+                        //Make Warning Visible
+                        NewLauncher.Visibility = Visibility.Visible;
                     }
+
+                    installed = Directory.Exists("cato");
+                    if(!installed) {
+                        downloadURL = new WebClient().DownloadString(installGameVersionURL);
+                        Console.WriteLine("Download URL = " + downloadURL);
+                        PlayButtonText.Content = "Installieren";
+                        VersionLabel.Content = "";
+                        NewestVersionLabel.Content = newestVersion;
+                    } else if (File.Exists(@"cato\bin\Version Control.ini")) {
+                        setInstalledVersion();
+
+                        if(!installedVersion.Equals(newestVersion)) {
+                            //Set new URLs
+                            updateURL = new WebClient().DownloadString(updateGameVersionURL);
+                            Console.WriteLine("Update URL = " + updateURL);
+                            PlayButtonText.Content = "Aktualisieren";
+                            NewestVersionLabel.Content = newestVersion;
+                        } else {
+                            updated = true;
+                            this.setRtpInstalled();
+                        }
+                    }
+                } catch (Exception ex) when (ex is WebException || ex is UriFormatException) {
+                    //Update server unreachable or its answer no valid address: go on as offline
+                    online = false;
                 }
-            } else {
+            }
+            if(!online) {
                 Browser.Visibility = Visibility.Hidden;
                 Offline.Visibility = Visibility.Visible;
                 NewestVersionLabel.Content = "";
