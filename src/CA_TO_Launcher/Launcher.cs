@@ -98,11 +98,11 @@ namespace CA_TO_Launcher
             Form.ProgressInfo.Content = "Entpacken";
             if (Directory.Exists("cato"))
             {
-                ZipFile.ExtractToDirectory(@".\\cato.zip", @".\\cato");
+                ZipFile.ExtractToDirectory(@".\cato.zip", @".\cato");
             }
             else
             {
-                ZipFile.ExtractToDirectory(@".\\cato.zip", @".\\");
+                ZipFile.ExtractToDirectory(@".\cato.zip", @".\");
             }
             extractionFinished();
         }
