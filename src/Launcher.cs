@@ -114,12 +114,12 @@ namespace CATOLauncher {
 
             using (WebClient wc = new WebClient()) {
                 wc.DownloadProgressChanged += wc_DownloadProgressChanged;
-                wc.DownloadFileCompleted += dc_DownloadFileCompleted;
+                wc.DownloadFileCompleted += rtp_DownloadFileCompleted;
                 wc.DownloadFileAsync(new Uri(link), "RTP_Standard.exe");
             }
         }
 
-        private static void dc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e) {
+        private static void rtp_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e) {
             Console.WriteLine("Download RTP finished!");
             Form.ProgressBar.Visibility = Visibility.Hidden;
             Form.ProgressInfo.Visibility = Visibility.Hidden;

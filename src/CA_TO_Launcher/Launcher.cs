@@ -135,13 +135,13 @@ namespace CA_TO_Launcher
             using (WebClient wc = new WebClient())
             {
                 wc.DownloadProgressChanged += wc_DownloadProgressChanged;
-                wc.DownloadFileCompleted += Dc_DownloadFileCompleted;
+                wc.DownloadFileCompleted += Rtp_DownloadFileCompleted;
                 wc.DownloadFileAsync(new Uri(link), "RTP_Standard.exe");
             }
         }
 
         // Resets labels and installs RTP Standard EXE
-        private static void Dc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
+        private static void Rtp_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
             Console.WriteLine("Download RTP finished!");
             Form.ProgressBar.Visibility = Visibility.Hidden;
