@@ -57,8 +57,8 @@ namespace CATOLauncher {
         }
 
         static void wc_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e) {
-            fileSize = Math.Round((((double)e.TotalBytesToReceive) / 1000000), 2);
-            downloadedSize = Math.Round((((double)e.BytesReceived) / 1000000), 2);
+            fileSize = Math.Round((double)e.TotalBytesToReceive / 1000000, 2);
+            downloadedSize = Math.Round((double)e.BytesReceived / 1000000, 2);
             Form.DataInfo.Content = downloadedSize.ToString() + "MB/" + fileSize.ToString() + "MB";
             Form.ProgressBar.Value = e.ProgressPercentage;
         }
